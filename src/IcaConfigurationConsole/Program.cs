@@ -4,7 +4,7 @@ using System.Linq;
 using Obrotro;
 using Obrotro.Ica.Tools.IcaConfiguration;
 using Obrotro.Ica.Tools.IcaConfiguration.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 

@@ -1,11 +1,11 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Microsoft.Practices.Unity;
-using Citrix;
-using Citrix.Ica.Tools.IcaConfiguration;
-using Citrix.Ica.Tools.IcaConfiguration.Logging;
-using Citrix.Ica.Tools.IcaConfiguration.Utils;
+using Unity;
+using Obrotro;
+using Obrotro.Ica.Tools.IcaConfiguration;
+using Obrotro.Ica.Tools.IcaConfiguration.Logging;
+using Obrotro.Ica.Tools.IcaConfiguration.Utils;
 
 namespace IcaConfigurationConsole
 {
@@ -226,11 +226,11 @@ namespace IcaConfigurationConsole
 
         private ExecutionMode GetOptionalExecutionMode()
         {
-            using (IFunctionLogger<Citrix.Ica.Tools.IcaConfiguration.ExecutionMode> logger = this._logger.LogFunction<ExecutionMode>(CommandLine.ClassName, "GetOptionalExecutionMode"))
+            using (IFunctionLogger<Obrotro.Ica.Tools.IcaConfiguration.ExecutionMode> logger = this._logger.LogFunction<ExecutionMode>(CommandLine.ClassName, "GetOptionalExecutionMode"))
             {
                 ExecutionMode executionMode = ExecutionMode.Configure;
 
-                switch (GetOptionParam(() => this.OperationMode).ToLowerInvariant())
+                switch (GetOptionParam(() => this.OperationMode, "Configure").ToLowerInvariant())
                 {
                     case "configure":
                         executionMode = ExecutionMode.Configure;
@@ -311,7 +311,7 @@ namespace IcaConfigurationConsole
 
             if (object.Equals(result, default(T)))
             {
-                RequiredParamMissingException ex = new RequiredParamMissingException(Citrix.Ica.Tools.TypeInspection.NameOf(expr));
+                RequiredParamMissingException ex = new RequiredParamMissingException(Obrotro.Ica.Tools.TypeInspection.NameOf(expr));
                 this._logger.LogException(ex);
 
                 throw ex;
@@ -328,7 +328,7 @@ namespace IcaConfigurationConsole
 
             if (string.IsNullOrEmpty(result))
             {
-                RequiredParamMissingException ex = new RequiredParamMissingException(Citrix.Ica.Tools.TypeInspection.NameOf(expr));
+                RequiredParamMissingException ex = new RequiredParamMissingException(Obrotro.Ica.Tools.TypeInspection.NameOf(expr));
                 this._logger.LogException(ex);
 
                 throw ex;
@@ -379,7 +379,7 @@ namespace IcaConfigurationConsole
 
             if (!object.Equals(result, default(T)))
             {
-                string paramName = Citrix.Ica.Tools.TypeInspection.NameOf(expr);
+                string paramName = Obrotro.Ica.Tools.TypeInspection.NameOf(expr);
                 string message = Strings.ShouldNotBeDefined(paramName);
                 if (NotStrict == true)
                 {
@@ -407,8 +407,8 @@ namespace IcaConfigurationConsole
 
             if (!object.Equals(result, default(TUse)))
             {
-                string usingParamName = Citrix.Ica.Tools.TypeInspection.NameOf(useParam);
-                string withParamName = Citrix.Ica.Tools.TypeInspection.NameOf(withParam);
+                string usingParamName = Obrotro.Ica.Tools.TypeInspection.NameOf(useParam);
+                string withParamName = Obrotro.Ica.Tools.TypeInspection.NameOf(withParam);
                 string overrideText = isOverridable ? Strings.Override : string.Empty;
 
                 string message = Strings.CanNotUseWith(usingParamName, withParamName, overrideText);
@@ -427,8 +427,8 @@ namespace IcaConfigurationConsole
 
             if (!object.Equals(resultC, default(TC)))
             {
-                string parentParamName = Citrix.Ica.Tools.TypeInspection.NameOf(parentParam);
-                string childParamName = Citrix.Ica.Tools.TypeInspection.NameOf(childParam);
+                string parentParamName = Obrotro.Ica.Tools.TypeInspection.NameOf(parentParam);
+                string childParamName = Obrotro.Ica.Tools.TypeInspection.NameOf(childParam);
                 string overrideText = isOverridable ? Strings.Override : string.Empty;
                 string message = Strings.MustUsedWith(parentParamName, childParamName, overrideText);
 
@@ -453,8 +453,8 @@ namespace IcaConfigurationConsole
             if ((!object.Equals(resultC, default(TC))) && (parentParamValueBool != whenParentIs))
             {
 
-                string parentParamName = Citrix.Ica.Tools.TypeInspection.NameOf(parentParam);
-                string childParamName = Citrix.Ica.Tools.TypeInspection.NameOf(childParam);
+                string parentParamName = Obrotro.Ica.Tools.TypeInspection.NameOf(parentParam);
+                string childParamName = Obrotro.Ica.Tools.TypeInspection.NameOf(childParam);
                 string overrideText = isOverridable ? Strings.Override : string.Empty;
                 string message = Strings.CanOnlyUseWhen(parentParamName, whenParentIs.ToString(), childParamName, overrideText);
 
@@ -550,7 +550,7 @@ namespace IcaConfigurationConsole
         [CommandLineParameter(Name = "LogFilename", ShortName = "Log")]
         private string LogFilename { get; set; }
 
-        public Citrix.Ica.Tools.IcaConfiguration.Logging.ILogger Create(ref string[] args)
+        public Obrotro.Ica.Tools.IcaConfiguration.Logging.ILogger Create(ref string[] args)
         {
             CommandLineParserResults results = CommandLineParser.Parse(this, args);
             args = results.UnmatchedParameters.ToArray();
@@ -565,20 +565,20 @@ namespace IcaConfigurationConsole
                 logFilename = System.IO.Path.Combine(Environment.GetEnvironmentVariable("windir", EnvironmentVariableTarget.Machine) + "\\Temp", executableName + ".log");
 
                 //specify that the default log file is used, and provide additional information for where it is on disk, which may be different
-                Citrix.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFileSpecified = false;
-                Citrix.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFilename = logFilename;
-                Citrix.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.SymLinkLogFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), executableName + ".log");
+                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFileSpecified = false;
+                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFilename = logFilename;
+                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.SymLinkLogFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), executableName + ".log");
             }
             else
             {
                 logFilename = System.Environment.ExpandEnvironmentVariables(logFilename);
                 logFilename = System.IO.Path.GetFullPath(logFilename);
 
-                Citrix.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFileSpecified = true;
-                Citrix.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFilename = logFilename;
+                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFileSpecified = true;
+                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFilename = logFilename;
             }
 
-            Citrix.Ica.Tools.IcaConfiguration.Logging.ILogger logger = new FileLogger(logFilename);
+            Obrotro.Ica.Tools.IcaConfiguration.Logging.ILogger logger = new FileLogger(logFilename);
 
             return logger;
         }
