@@ -1,6 +1,4 @@
 using System;
-using System.Runtime.Serialization;
-using System.Security.Permissions;
 
 namespace IcaConfigurationConsole
 {
@@ -22,19 +20,8 @@ namespace IcaConfigurationConsole
       ParamName = paramName;
     }
 
-    protected InvalidParamUsageException(SerializationInfo info, StreamingContext context)
-      : base(info, context)
-    {
-    }
-
 
     //SUMMARY: The name of the parameter that is used where it is not allowed.
     public String ParamName { get; private set; }
-
-    [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
-    public override void GetObjectData(SerializationInfo info, StreamingContext context)
-    {
-      base.GetObjectData(info, context);
-    }
   }
 }
