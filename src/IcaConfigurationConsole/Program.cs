@@ -46,6 +46,7 @@ namespace IcaConfigurationConsole
       catch (Exception e)
       {
         WriteException(e);
+        Environment.ExitCode = (Int32)ExitCode.CommitFailed;
       }
       finally
       {

@@ -153,6 +153,7 @@ namespace IcaConfigurationConsole.Tests
 
       Assert.Contains("This program must be run as an administrator", output);
       Assert.DoesNotContain("Exit Code", output);
+      Assert.Equal(ExitCodes["CommitFailed"], process.ExitCode);
       Assert.Null(ShowRule("Obrotro ICA"));
     }
 
