@@ -28,6 +28,8 @@ namespace IcaConfigurationConsole
     {
       String[] args = null;
       IUnityContainer container = null;
+      //SUMMARY: A run that fails to start ends as failed; Run sets the result otherwise.
+      Environment.ExitCode = (Int32)ExitCode.CommitFailed;
       try
       {
         args = GetCommandLineArgs();
@@ -46,7 +48,6 @@ namespace IcaConfigurationConsole
       catch (Exception e)
       {
         WriteException(e);
-        Environment.ExitCode = (Int32)ExitCode.CommitFailed;
       }
       finally
       {
