@@ -226,7 +226,7 @@ namespace IcaConfigurationConsole
 
         private ExecutionMode GetOptionalExecutionMode()
         {
-            using (IFunctionLogger<Obrotro.Ica.Tools.IcaConfiguration.ExecutionMode> logger = this._logger.LogFunction<ExecutionMode>(CommandLine.ClassName, "GetOptionalExecutionMode"))
+            using (IFunctionLogger<ExecutionMode> logger = this._logger.LogFunction<ExecutionMode>(CommandLine.ClassName, "GetOptionalExecutionMode"))
             {
                 ExecutionMode executionMode = ExecutionMode.Configure;
 
@@ -550,7 +550,7 @@ namespace IcaConfigurationConsole
         [CommandLineParameter(Name = "LogFilename", ShortName = "Log")]
         private string LogFilename { get; set; }
 
-        public Obrotro.Ica.Tools.IcaConfiguration.Logging.ILogger Create(ref string[] args)
+        public ILogger Create(ref string[] args)
         {
             CommandLineParserResults results = CommandLineParser.Parse(this, args);
             args = results.UnmatchedParameters.ToArray();
@@ -565,20 +565,20 @@ namespace IcaConfigurationConsole
                 logFilename = System.IO.Path.Combine(Environment.GetEnvironmentVariable("windir", EnvironmentVariableTarget.Machine) + "\\Temp", executableName + ".log");
 
                 //specify that the default log file is used, and provide additional information for where it is on disk, which may be different
-                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFileSpecified = false;
-                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFilename = logFilename;
-                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.SymLinkLogFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), executableName + ".log");
+                LoggerFiles.Instance.LogFileSpecified = false;
+                LoggerFiles.Instance.LogFilename = logFilename;
+                LoggerFiles.Instance.SymLinkLogFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), executableName + ".log");
             }
             else
             {
-                logFilename = System.Environment.ExpandEnvironmentVariables(logFilename);
+                logFilename = Environment.ExpandEnvironmentVariables(logFilename);
                 logFilename = System.IO.Path.GetFullPath(logFilename);
 
-                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFileSpecified = true;
-                Obrotro.Ica.Tools.IcaConfiguration.Logging.LoggerFiles.Instance.LogFilename = logFilename;
+                LoggerFiles.Instance.LogFileSpecified = true;
+                LoggerFiles.Instance.LogFilename = logFilename;
             }
 
-            Obrotro.Ica.Tools.IcaConfiguration.Logging.ILogger logger = new FileLogger(logFilename);
+            ILogger logger = new FileLogger(logFilename);
 
             return logger;
         }
