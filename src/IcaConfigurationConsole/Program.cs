@@ -95,8 +95,7 @@ namespace IcaConfigurationConsole
         Console.WriteLine(Strings.ExitCode(exitCode.ToString()));
 
         //SUMMARY: All done. Pause if told to do so.
-        Boolean? pause = _commandLine.Pause;
-        if (pause != null && pause == true)
+        if (_commandLine.Pause == true)
         {
           Pause();
         }
