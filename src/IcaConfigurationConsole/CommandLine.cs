@@ -140,7 +140,7 @@ namespace IcaConfigurationConsole
                     case ExecutionMode.Upgrade:
                     case ExecutionMode.CleanUp:
                     case ExecutionMode.PreCleanUp:
-                        SetUpgradeParams();
+                        CheckUpgradeParams();
                         break;
 
                     case ExecutionMode.ConfigureUpsServer:
@@ -159,7 +159,7 @@ namespace IcaConfigurationConsole
 
       
 
-        private void SetUpgradeParams()
+        private void CheckUpgradeParams()
         {
             ShouldNotBeDefined(() => EnableBrokerPorts);
             ShouldNotBeDefined(() => EnableUDPPorts);
@@ -443,9 +443,9 @@ namespace IcaConfigurationConsole
 
             TC resultC = func.Invoke();
 
-            Func<bool?> func2 = parentParam.Compile();
+            Func<bool?> parentFunc = parentParam.Compile();
 
-            bool? parentParamValue = func2.Invoke();
+            bool? parentParamValue = parentFunc.Invoke();
 
             bool parentParamValueBool = parentParamValue == true;
 
