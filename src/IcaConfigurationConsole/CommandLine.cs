@@ -578,9 +578,7 @@ namespace IcaConfigurationConsole
                 LoggerFiles.Instance.LogFilename = logFilename;
             }
 
-            ILogger logger = new FileLogger(logFilename);
-
-            return logger;
+            return new FileLogger(logFilename);
         }
     }
 }
